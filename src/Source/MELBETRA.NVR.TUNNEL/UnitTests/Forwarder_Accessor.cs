@@ -55,13 +55,7 @@ namespace MELBETRA.NVR.TUNNEL
         {
             get
             {
-                object temp = m_privateType.GetStaticField("lstPlinkInstance");
-                if ((typeof(global::System.Collections.Generic.Dictionary<string, global::System.Diagnostics.Process>).IsSubclassOf(typeof(BaseShadow))))
-                {
-                    temp = typeof(global::System.Collections.Generic.Dictionary<string, global::System.Diagnostics.Process>).GetMethod("AttachShadow").Invoke(null, new object[] {
-                                temp});
-                }
-                return ((global::System.Collections.Generic.Dictionary<string, global::System.Diagnostics.Process>)(temp));
+                return ((global::System.Collections.Generic.Dictionary<string, global::System.Diagnostics.Process>)(m_privateType.GetStaticField("lstPlinkInstance")));
             }
             set
             {
@@ -103,13 +97,7 @@ namespace MELBETRA.NVR.TUNNEL
         {
             get
             {
-                object temp = m_privateType.GetStaticField("lstMRE");
-                if ((typeof(global::System.Collections.Generic.Dictionary<string, global::System.Threading.ManualResetEvent>).IsSubclassOf(typeof(BaseShadow))))
-                {
-                    temp = typeof(global::System.Collections.Generic.Dictionary<string, global::System.Threading.ManualResetEvent>).GetMethod("AttachShadow").Invoke(null, new object[] {
-                                temp});
-                }
-                return ((global::System.Collections.Generic.Dictionary<string, global::System.Threading.ManualResetEvent>)(temp));
+                return ((global::System.Collections.Generic.Dictionary<string, global::System.Threading.ManualResetEvent>)(m_privateType.GetStaticField("lstMRE")));
             }
             set
             {
