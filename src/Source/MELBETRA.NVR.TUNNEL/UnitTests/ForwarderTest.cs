@@ -112,6 +112,7 @@ namespace MELBETRA.NVR.TUNNEL
             Process[] plinks = Forwarder_Accessor.lstPlinkInstance.Values.ToArray();
             plinks[0].Kill();
             plinks[0].WaitForExit();
+            // the first plink of a server whose port begins with the digits of this one
             string otherServer = ServerIP + ":" + sshPort + "1#0";
             Process otherPlink = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
             Forwarder_Accessor.lstPlinkInstance[otherServer] = otherPlink;
